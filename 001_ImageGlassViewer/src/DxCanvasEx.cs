@@ -71,7 +71,7 @@ public class DxCanvasEx : DXCanvas
     /// <summary>
     /// Corner grabbed on mouse-down and moved by mouse-move; None when nothing is being dragged.
     /// </summary>
-    private ControlPoint CaptureImagePoint;
+    private ControlPoint CaptureImagePoint = ControlPoint.None;
     /// <summary>
     /// Latest mouse position in image coordinates, used as the loose end of the rubber-band line
     /// while corners are still being placed.
@@ -703,7 +703,7 @@ public class DxCanvasEx : DXCanvas
     /// add the destination origin. Example: source X 100, zoom 2, destination X 10 and point X 150
     /// give 110.
     /// </summary>
-    PointF ImagePointToClient(PointF imgpoint)
+    PointF ImageToPoint(PointF imgpoint)
     {
         var x = (imgpoint.X - ImageSourceBounds.X) * ZoomFactor + ImageDestBounds.X;
         var y = (imgpoint.Y - ImageSourceBounds.Y) * ZoomFactor + ImageDestBounds.Y;
