@@ -337,14 +337,7 @@ public sealed class CanvasTests : IDisposable
         {
         }
 
-        public void DrawRectangle(RectangleF rect, float radius, Color lineColor, Color fillColor)
-        {
-            // The size label draws two rectangles; only the first of each box is kept.
-            if (Rectangles.Count == 0 || Rectangles[Rectangles.Count - 1].Rect != rect)
-            {
-                Rectangles.Add((rect, fillColor));
-            }
-        }
+        public void DrawRectangle(RectangleF rect, float radius, Color lineColor, Color fillColor) => Rectangles.Add((rect, fillColor));
 
         public void DrawText(string text, string fontName, float fontSize, RectangleF rect, Color color, float dpi,
             StringAlignment hAlign, StringAlignment vAlign, bool noWrap) => Texts.Add((text, rect.Location));
