@@ -27,6 +27,7 @@ public class ImageDetailInfoTests
         thumbnail.Thumbnail(8, 6);
         return new ImageDetailInfo
         {
+            ImageFullname = "/photos/sheet.jpg",
             OriWidth = image.Width,
             OriHeight = image.Height,
             OriFormat = image.Format,
@@ -43,7 +44,7 @@ public class ImageDetailInfoTests
 
         var copy = (ImageDetailInfo)original.Clone();
 
-        Assert.Equal((40u, 30u, MagickFormat.Jpeg), (copy.OriWidth, copy.OriHeight, copy.OriFormat));
+        Assert.Equal(("/photos/sheet.jpg", 40u, 30u, MagickFormat.Jpeg), (copy.ImageFullname, copy.OriWidth, copy.OriHeight, copy.OriFormat));
         Assert.NotSame(original.OriColorProfile, copy.OriColorProfile);
         Assert.Equal(original.OriColorProfile!.ToByteArray(), copy.OriColorProfile!.ToByteArray());
         Assert.NotSame(original.OriExifProfile, copy.OriExifProfile);

@@ -199,6 +199,7 @@ public class ImageDetailInfo : ICloneable, IDisposable
         var newDetail = new ImageDetailInfo()
         {
             isSuccess = isSuccess,
+            ImageFullname = ImageFullname,
             Filesize = Filesize,
             isJBIG2 = isJBIG2,
             hasEmbeddedThumbnail = hasEmbeddedThumbnail,
