@@ -215,6 +215,22 @@ public sealed class CanvasTests : IDisposable
         Assert.Equal(Color.FromArgb(255, 0, 128, 0), _canvas.Render().Bitmaps[1].Pixel);
         _canvas.SetPureImage(null);
         Assert.Single(_canvas.Render().Bitmaps);
+
+        // A worker replacing the overlay while renders run never disposes the one being drawn.
+        var worker = Task.Run(() =>
+        {
+            for (var i = 0; i < 100; i++)
+            {
+                _canvas.SetPureImage(Filled(1000, 1000, Color.Green));
+                _canvas.SetPureImage(null);
+            }
+        });
+        while (!worker.IsCompleted)
+        {
+            _canvas.Render();
+            Application.DoEvents();
+        }
+        Assert.Null(worker.Exception);
     }
 
     [Fact]

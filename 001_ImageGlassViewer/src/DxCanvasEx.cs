@@ -22,6 +22,10 @@ public class DxCanvasEx : DXCanvas
     /// </summary>
     private Bitmap? Purebmp;
     /// <summary>
+    /// Held while Purebmp is replaced or drawn, so a worker thread never disposes it mid-render.
+    /// </summary>
+    private readonly object PurebmpLock = new();
+    /// <summary>
     /// Gets or sets image edit control point sizes
     /// </summary>
     public int ImageControlPointsize { get; set; } = 8;
@@ -129,9 +133,12 @@ public class DxCanvasEx : DXCanvas
             return;
         }
         // The previous bitmap is disposed before the new one is stored, so callers must not keep
-        // using a bitmap after replacing it.
-        Purebmp?.Dispose();
-        Purebmp = purebmp;
+        // using a bitmap after replacing it. The lock waits for a render that is drawing it.
+        lock (PurebmpLock)
+        {
+            Purebmp?.Dispose();
+            Purebmp = purebmp;
+        }
         try
         {
             // Invoke runs the repaint on the control's UI thread, so this can be called from a
@@ -529,19 +536,22 @@ public class DxCanvasEx : DXCanvas
     }
     private void DrawPureLayer(IGraphics g)
     {
-        if (Purebmp == null)
+        lock (PurebmpLock)
         {
-            return;
-        }
+            if (Purebmp == null)
+            {
+                return;
+            }
 
-        // The WIC source is a temporary copy released after this method returns.
-        using var wicBitmapSource = ImageGlass.Base.BHelper.ToWicBitmapSource(Purebmp);
-        // The GDI bitmap is turned into a device bitmap on every render, then drawn with the same
-        // destination and source bounds as the main image so it lines up through zoom and pan.
-        var devicebmp = DXHelper.ToD2D1Bitmap(Device, wicBitmapSource);
-        g.DrawBitmap(devicebmp, ImageDestBounds, ImageSourceBounds, interpolation: CurrentInterpolation);
-        // The device bitmap is released right after drawing, so nothing is kept between frames.
-        DXHelper.DisposeD2D1Bitmap(ref devicebmp);
+            // The WIC source is a temporary copy released after this method returns.
+            using var wicBitmapSource = ImageGlass.Base.BHelper.ToWicBitmapSource(Purebmp);
+            // The GDI bitmap is turned into a device bitmap on every render, then drawn with the same
+            // destination and source bounds as the main image so it lines up through zoom and pan.
+            var devicebmp = DXHelper.ToD2D1Bitmap(Device, wicBitmapSource);
+            g.DrawBitmap(devicebmp, ImageDestBounds, ImageSourceBounds, interpolation: CurrentInterpolation);
+            // The device bitmap is released right after drawing, so nothing is kept between frames.
+            DXHelper.DisposeD2D1Bitmap(ref devicebmp);
+        }
     }
     private void DrawTransformLayer(IGraphics g)
     {
