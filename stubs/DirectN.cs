@@ -15,12 +15,12 @@ public sealed class D2D1DeviceContext
 }
 
 /// <summary>
-/// Stands in for a WIC bitmap source: owns a GDI+ bitmap.
+/// Stands in for a WIC bitmap source: reads a GDI+ bitmap that its caller owns.
 /// </summary>
 public sealed class WicBitmapSource : IDisposable
 {
     /// <summary>
-    /// Gets the held bitmap
+    /// Gets the bitmap that is read
     /// </summary>
     public Bitmap Bitmap { get; }
 
@@ -29,9 +29,11 @@ public sealed class WicBitmapSource : IDisposable
         Bitmap = bitmap;
     }
 
+    /// <summary>
+    /// Leaves the bitmap to its owner; device bitmaps made from this source hold their own copy.
+    /// </summary>
     public void Dispose()
     {
-        Bitmap.Dispose();
     }
 }
 

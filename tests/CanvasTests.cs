@@ -219,7 +219,7 @@ public sealed class CanvasTests : IDisposable
         // A worker replacing the overlay while renders run never disposes the one being drawn.
         var worker = Task.Run(() =>
         {
-            for (var i = 0; i < 100; i++)
+            for (var i = 0; i < 200; i++)
             {
                 _canvas.SetPureImage(Filled(1000, 1000, Color.Green));
                 _canvas.SetPureImage(null);

@@ -543,7 +543,7 @@ public class DxCanvasEx : DXCanvas
                 return;
             }
 
-            // The WIC source is a temporary copy released after this method returns.
+            // The WIC source is a temporary wrapper released after this method returns.
             using var wicBitmapSource = ImageGlass.Base.BHelper.ToWicBitmapSource(Purebmp);
             // The GDI bitmap is turned into a device bitmap on every render, then drawn with the same
             // destination and source bounds as the main image so it lines up through zoom and pan.

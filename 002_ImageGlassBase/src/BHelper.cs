@@ -9,12 +9,12 @@ using DirectN;
 public static class BHelper
 {
     /// <summary>
-    /// Makes a bitmap source that owns a copy of the bitmap, so disposing it leaves the bitmap
-    /// usable.
+    /// Makes a bitmap source that reads the bitmap without owning it, so disposing it leaves the
+    /// bitmap usable.
     /// </summary>
     public static WicBitmapSource ToWicBitmapSource(Bitmap bmp)
     {
-        return new WicBitmapSource(new Bitmap(bmp));
+        return new WicBitmapSource(bmp);
     }
 
     /// <summary>
