@@ -102,7 +102,7 @@ public class DxCanvasEx : DXCanvas
                 {
                     Cursor = Parent.Cursor;
                 }
-                CancelControlPointes();
+                CancelControlPoints();
             }
         }
     }
@@ -154,7 +154,7 @@ public class DxCanvasEx : DXCanvas
     /// <summary>
     /// Returns false with zero sizes and an empty array until four corners exist. Otherwise it
     /// returns 16 numbers in groups of srcX, srcY, dstX, dstY. Corner 0 goes to (0,0), corner 3 to
-    /// (0,h), corner 2 to (w,h) and corner 1 to (w,0), where w and h come from CaluculatFinalsize.
+    /// (0,h), corner 2 to (w,h) and corner 1 to (w,0), where w and h come from CalculateFinalSize.
     /// </summary>
     public bool GetTransform(out float finalwidth, out float finalheight, out double[] Transform)
     {
@@ -166,7 +166,7 @@ public class DxCanvasEx : DXCanvas
         {
             return false;
         }
-        CaluculatFinalsize(out finalwidth, out finalheight);
+        CalculateFinalSize(out finalwidth, out finalheight);
         Transform = new double[]
         {
             ImageControlPoints[0].X,ImageControlPoints[0].Y,0,0,
@@ -180,7 +180,7 @@ public class DxCanvasEx : DXCanvas
 
     public void CancelTransform()
     {
-        CancelControlPointes();
+        CancelControlPoints();
     }
 
     protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
@@ -189,13 +189,13 @@ public class DxCanvasEx : DXCanvas
         // is kept.
         if (keyData ==  Keys.Escape)
         {
-            CancelControlPointes();
+            CancelControlPoints();
             return base.ProcessCmdKey(ref msg, keyData);
         }
         return base.ProcessCmdKey(ref msg, keyData);
     }
 
-    private void CancelControlPointes()
+    private void CancelControlPoints()
     {
         // Clearing the list puts the control back into marking mode, because AllowMarking becomes
         // true.
@@ -296,9 +296,9 @@ public class DxCanvasEx : DXCanvas
 
         if (ismousedown)
         {
-            // ActionCE returns false only when no corner was grabbed, so a press on empty space
-            // causes no repaint.
-            if (ActionCE(CaptureImagePoint, CurMouseImagePoint))
+            // MoveControlPoint returns false only when no corner was grabbed, so a press on empty
+            // space causes no repaint.
+            if (MoveControlPoint(CaptureImagePoint, CurMouseImagePoint))
             {
                 Invalidate();
                 return;
@@ -342,7 +342,7 @@ public class DxCanvasEx : DXCanvas
     /// Moves the grabbed corner to the target point, with one axis held when exactly Control or
     /// Shift is down. Ctrl+Shift together matches neither test, so both axes move.
     /// </summary>
-    private bool ActionCE(ControlPoint cp, PointF target)
+    private bool MoveControlPoint(ControlPoint cp, PointF target)
     {
         if (cp == ControlPoint.None)
         {
@@ -606,7 +606,7 @@ public class DxCanvasEx : DXCanvas
         var rect2 = new RectangleF(new PointF(start2.X - ImageControlPointsize / 2, start2.Y - ImageControlPointsize / 2), new SizeF(ImageControlPointsize, ImageControlPointsize));
         g.DrawEllipse(rect2, fillColor: System.Drawing.Color.White.WithAlpha(50), lineColor: System.Drawing.Color.Black.WithAlpha(200), strokeWidth: ImageControlPointsize);
         g.DrawEllipse(rect2, fillColor: AccentColor.WithAlpha(255), lineColor: System.Drawing.Color.White.WithAlpha(200), strokeWidth: ImageControlPointsize / 2);
-        CaluculatFinalsize(out var finalwidth, out var finalheight);
+        CalculateFinalSize(out var finalwidth, out var finalheight);
 
         //DrawString
         var adjText = $"校正后宽高：{finalwidth:f0} x {finalheight:f0}";
@@ -641,10 +641,10 @@ public class DxCanvasEx : DXCanvas
 
     /// <summary>
     /// Measures all four edges and takes the longer of each opposite pair unless a paper size is
-    /// set. Example: corners (0,0), (100,0), (100,50), (0,60) give edges 100, 50, 100 and 60, so
-    /// the result is width 100 and height 60. Needs four corners in the list.
+    /// set. Example: corners (0,0), (100,0), (100,50), (0,60) give edges 100, 50, 100.5 and 60, so
+    /// the result is width 100.5 and height 60. Needs four corners in the list.
     /// </summary>
-    private void CaluculatFinalsize(out float finalwidth, out float finalheight)
+    private void CalculateFinalSize(out float finalwidth, out float finalheight)
     {
         //1-2
         float x = ImageControlPoints[0].X;
@@ -681,16 +681,15 @@ public class DxCanvasEx : DXCanvas
 
 
 
-        // Edges 0-1 and 2-3 are the top and bottom, so their maximum becomes the reported width
-        // despite the variable name.
-        float maxH = (float)(line12 > line34 ? line12 : line34);//判断横向线哪根长点
-        float maxW = (float)(line41 > line23 ? line41 : line23);//判断纵向线哪根长点
+        // Edges 0-1 and 2-3 are the top and bottom, so their maximum becomes the reported width.
+        float maxHorizontal = (float)(line12 > line34 ? line12 : line34);//判断横向线哪根长点
+        float maxVertical = (float)(line41 > line23 ? line41 : line23);//判断纵向线哪根长点
 
         // A dimension under 10 counts as no paper size chosen.
         if (PaperSize.Width < 10 || PaperSize.Height < 10)
         {
-            finalwidth = maxH;
-            finalheight = maxW;
+            finalwidth = maxHorizontal;
+            finalheight = maxVertical;
         }
         else
         {
