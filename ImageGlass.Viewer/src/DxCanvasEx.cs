@@ -275,7 +275,7 @@ public class DxCanvasEx : DXCanvas
         if (!EnableTransform || CaptureImagePoint == ControlPoint.None)
         {
             base.OnMouseMove(e);
-        };
+        }
         if (Source == DXImageSource.None)
         {
             return;
@@ -504,14 +504,12 @@ public class DxCanvasEx : DXCanvas
         // draw heading
         if (hasHeading)
         {
-            var headingForeColor = AccentColor;
-
             g.DrawText(
                 text: TextHeading,
                 fontName: Font.Name,
                 fontSize: headingFontSize,
                 rect: headingRect,
-                color: headingForeColor,
+                color: AccentColor,
                 dpi: DeviceDpi,
                 hAlign: StringAlignment.Center,
                 vAlign: StringAlignment.Near,
