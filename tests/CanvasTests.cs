@@ -14,7 +14,7 @@ using ImageGlass.Viewer;
 using Xunit;
 
 /// <summary>
-/// The jobs of DxCanvasEx, shown in a Form under Xvfb. The canvas is 400x400 and the image
+/// What DxCanvasEx does, shown in a Form under Xvfb. The canvas is 400x400 and the image
 /// 200x100, so it is fitted at zoom 2 into (0, 100, 400, 200).
 /// </summary>
 public sealed class CanvasTests : IDisposable
